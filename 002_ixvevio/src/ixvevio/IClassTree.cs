@@ -1,0 +1,12 @@
+namespace com.renrador.jnbproxy
+{
+  public interface IClassTree
+  {
+    void addClass(string className, bool inclSupporting);
+
+    void addClass(string className, bool inclSupporting, bool inclNested);
+
+    string[] printSupportingClasses();
+  }
+
+}

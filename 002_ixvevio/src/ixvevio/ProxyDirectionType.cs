@@ -1,0 +1,6 @@
+namespace com.renrador.jnbproxy
+{
+  public enum ProxyDirectionType { JavaToDotNet, DotNetToJava };
+
+  public enum Unsealing { AlwaysUnseal, NeverUnseal, Prompt };
+}
