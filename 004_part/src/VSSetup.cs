@@ -159,7 +159,7 @@ namespace VSSetup {
       } catch (ArgumentException) {
       }
 
-      RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\VisualStudio\8.0\Menus");
+      RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\VisualStudio\8.0\Menus", true);
       if (key != null) {
         try {
           key.DeleteValue("{2df6d609-9511-4e7d-8eb9-f45fb95d560a}");
@@ -224,7 +224,7 @@ namespace VSSetup {
       } catch (ArgumentException) {
       }
 
-      RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\VisualStudio\9.0\Menus");
+      RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\VisualStudio\9.0\Menus", true);
       if (key != null) {
         try {
           key.DeleteValue("{2df6d609-9511-4e7d-8eb9-f45fb95d560a}");

@@ -5,6 +5,7 @@ namespace com.renrador.jnbproxyGui {
 	using System.Windows.Forms;
 	using com.renrador.jnbcore;
 	using com.renrador.jnbproxy;
+	using proxym = com.renrador.jnbproxy.proxym;
 
 	public class RegistrationForm : System.Windows.Forms.Form {
 
