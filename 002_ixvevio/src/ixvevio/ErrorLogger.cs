@@ -25,7 +25,7 @@ namespace com.renrador.jnbproxy
     {
       Process currentProcess = Process.GetCurrentProcess();
       ProcessModule pm = currentProcess.MainModule;
-      string exeName = pm.FileName;
+      string exeName = System.Reflection.Assembly.GetEntryAssembly().Location;
       int last = exeName.LastIndexOf(Path.DirectorySeparatorChar);
       string logFileDir = exeName.Substring(0, last + 1);
       logFilePath = logFileDir + logFileName;

@@ -146,14 +146,14 @@ namespace com.renrador.jnbproxy {
 	AppDomain dotNetAssembliesAppDomain = null;
 	DotNetAssemblies dotNetAssemblies = null;
 	IClassTree ct = null;
-	if (options.ProxyDirection == ProxyDirectionType.J2N) {        // Generate Java proxies for .NET classes
+	if (options.ProxyDirection == ProxyDirectionType.JavaToDotNet) {        // Generate Java proxies for .NET classes
           if (ProxyMFactory.getInstance("PProxyManager").isExpress()) {
             StandardIO.Out.WriteLine(Messages.getMessage("JNBPROXY_35"));
             return;
           }
 	  try {
 	    if ((options.ListSupportClasses == false) && (options.Directory != null) && (options.AssemblyName != null)) {
-	      String name = options.Directory + "\\" + options.AssemblyName + ".jar";
+	      String name = Path.Combine(options.Directory, options.AssemblyName + ".jar");
 	      File.Delete(name);
 	    }
 	  }
@@ -422,7 +422,7 @@ namespace com.renrador.jnbproxy {
 	      startInfo.FileName = "java.exe";
 	    }
 	    if (options.HasNoProtocol) {
-	      startInfo.Arguments = "-cp " + cp + xOption + " com.renrador.jnbcore.BELTATRAMain /props \"" + prp + "\\jnbcore.properties\"";
+	      startInfo.Arguments = "-cp " + cp + xOption + " com.renrador.jnbcore.BELTATRAMain /props \"" + Path.Combine(prp, "jnbcore.properties") + "\"";
 	    }
 	    else {
 	      startInfo.Arguments = "-cp " + cp + xOption + " com.renrador.jnbcore.BELTATRAMain " + serverprop;
@@ -503,7 +503,7 @@ namespace com.renrador.jnbproxy {
 	/*
 	  .Net to Java generation
 	*/
-	if (options.ProxyDirection == ProxyDirectionType.N2J) {   // Generate .NET proxies for Java classes
+	if (options.ProxyDirection == ProxyDirectionType.DotNetToJava) {   // Generate .NET proxies for Java classes
        
 	  ct = null;
 	  try {
@@ -705,7 +705,7 @@ namespace com.renrador.jnbproxy {
 	  return;
 	}
 
-	if (options.ProxyDirection == ProxyDirectionType.N2J) {   // Generate .NET proxies for Java classes
+	if (options.ProxyDirection == ProxyDirectionType.DotNetToJava) {   // Generate .NET proxies for Java classes
           GenProxyResult gpr = generateProxies(allClasses, options, refValueMap, threadTrue);
 	  missingClasses = gpr.MissingClasses;
 	  eeClassNames = gpr.EEClasses;
@@ -845,7 +845,7 @@ namespace com.renrador.jnbproxy {
     private static bool needJavaSide(Options options) {
       return !(options.NoJava || 
 	       (!options.HasNoProtocol && options.Protocol == JavaScheme.IpC) || 
-	       (options.ProxyDirection != ProxyDirectionType.N2J && options.ListSupportClasses));
+	       (options.ProxyDirection != ProxyDirectionType.DotNetToJava && options.ListSupportClasses));
     }
 
     private static void javaOutputPoller() {
@@ -872,7 +872,7 @@ namespace com.renrador.jnbproxy {
 
     private static GenProxyResult generateProxies(string[] classes, Options options, Hashtable refValueMap, Hashtable threadTrue) {
       StandardIO.Out.WriteLine("\r\n" + Messages.getMessage("JNBPROXY_59") + "\r\n");
-      ConsoleReferenceValueData rp = new ConsoleReferenceValueData(ProxyDirectionType.N2J);
+      ConsoleReferenceValueData rp = new ConsoleReferenceValueData(ProxyDirectionType.DotNetToJava);
       foreach (String s in classes) {
 	if (refValueMap[s] != null) {
 	  rp.addData(s, (ReferenceValueOptions)refValueMap[s]);
@@ -892,7 +892,7 @@ namespace com.renrador.jnbproxy {
 
     private static void generateJavaProxies(string[] classes, Options options, AppDomain dotNetAssembliesAppDomain, Hashtable refValueMap) {
       StandardIO.Out.WriteLine("\r\n" + Messages.getMessage("JNBPROXY_59") + "\r\n");
-      ConsoleReferenceValueData rp = new ConsoleReferenceValueData(ProxyDirectionType.J2N, dotNetAssembliesAppDomain);
+      ConsoleReferenceValueData rp = new ConsoleReferenceValueData(ProxyDirectionType.JavaToDotNet, dotNetAssembliesAppDomain);
       foreach (String s in classes) {
 	if (refValueMap[s] != null) {
 	  rp.addData(s, (ReferenceValueOptions)refValueMap[s]);
@@ -902,7 +902,7 @@ namespace com.renrador.jnbproxy {
 	}
       }
 
-      ProxyJarFile pjf = new ProxyJarFile(options.Directory + "\\" + options.AssemblyName + ".jar", options.Is50Targeted);
+      ProxyJarFile pjf = new ProxyJarFile(Path.Combine(options.Directory, options.AssemblyName + ".jar"), options.Is50Targeted);
 
       ArrayList notGenerated = new ArrayList();
       // Hashtable for searching for existing classes
@@ -1088,10 +1088,10 @@ namespace com.renrador.jnbproxy {
 	  throw new MissingClasspathException();
 	}
 	environmentEntry = environmentEntry.Trim(trimmers);
-	environmentEntry = ";" + environmentEntry;
+	environmentEntry = Path.PathSeparator + environmentEntry;
       }
 
-      return "\"" + jaxpPath + ";" + jnbcorePath + ";" + bcelPath + ";" + classPath + environmentEntry + "\"";
+      return "\"" + jaxpPath + Path.PathSeparator + jnbcorePath + Path.PathSeparator + bcelPath + Path.PathSeparator + classPath + environmentEntry + "\"";
     }
 
     private static string getPropsPath(string propsPath, string jnbcorePath) {

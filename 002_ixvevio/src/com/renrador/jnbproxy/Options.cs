@@ -284,7 +284,7 @@ namespace com.renrador.jnbproxy {
 				if (proxiesPath == null || proxiesPath == "")
 					return classPath;
 				else
-					return proxiesPath + ";" + classPath;
+					return proxiesPath + Path.PathSeparator + classPath;
 			}
 		}
 		public String JnbcorePath { get { return jnbcorePath; } }

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace tests {
+	/// <summary>jnbproxy (001) from the command line, as a user runs it: mono bin/jnbproxy.exe ...</summary>
+	public class JnbproxyTests {
+		static readonly string sample = Path.Combine(Bin.dir, "tests", "tests.dll");
+		readonly string dir = Bin.tempDir();
+
+		[Fact]
+		public void theLicenceStaysInForce() {
+			foreach (string args in new[] { "/pd j2n /al tests/tests.dll J2NSample.Calc", "java.util.ArrayList", "/cf java.util.ArrayList" }) {
+				string output = Bin.mono("jnbproxy.exe", args, "");
+				Assert.Contains("No valid RenraDorPro licence was found on this machine.\nRun the registration tool", output);
+				Assert.DoesNotContain("Generating", output);
+			}
+		}
+
+		[Fact]
+		public void usageListsEveryOptionAndBadValuesAreRefused() {
+			string usage = Bin.mono("jnbproxy.exe", "/cf /pd j2n /h", "");
+			foreach (string o in "al bp cp d f h a jp javamem java jvm ls n nj ns pd pp pro host port proxiespath js t50 v vn sn snd wd xp".Split(' '))
+				Assert.Contains("/" + o + " ", usage);
+			Assert.Equal(usage, Bin.mono("jnbproxy.exe", "/cf /pd j2n /ns", ""));
+			Assert.Contains("Option error: bad is not a valid version number", Bin.mono("jnbproxy.exe", "/cf /pd j2n /vn bad X", ""));
+			Assert.Contains("Option error: 12q is not a valid Java memory", Bin.mono("jnbproxy.exe", "/cf /pd j2n /javamem 12q X", ""));
+			Assert.Contains("Option error: The key file /no.snk does not exist", Bin.mono("jnbproxy.exe", "/cf /pd j2n /snd /no.snk X", ""));
+		}
+
+		[Fact]
+		public void listsTheSupportingClassesOfAClassFile() {
+			string classFile = Path.Combine(dir, "classes.txt");
+			File.WriteAllText(classFile, "J2NSample.Calc r\nJ2NSample.Color m\n\nNo.Such\n");
+			string output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /ls /ns /al " + sample + " /f " + classFile, "");
+			Assert.Contains("J2NSample.Color can't be mapped", output);
+			Assert.Contains("Class not found: No.Such", output);
+			string list = output.Substring(output.IndexOf("The classes and their supporting classes:\n") + 42);
+			Assert.Equal("System.Object\nSystem.Type\nJ2NSample.Color\nJ2NSample.Calc\n", list);
+		}
+
+		[Fact]
+		public void writesAJarWithAJavaSideAlreadyRunning() {
+			using (JavaSideFixture java = new JavaSideFixture()) {
+				java.start("tcp");
+				string output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /nj /pro b /host localhost /port " + java.port + " /al " + sample
+					+ " /d " + dir + " /n calc J2NSample.Calc No.Such", "");
+				Assert.Contains("Class not found: No.Such", output);
+				Assert.Contains("J2NSample.Calc.Numbers()", output);
+				Assert.True(File.Exists(Path.Combine(dir, "calc.jar")));
+				Assert.False(java.process.HasExited);
+			}
+		}
+
+		[Fact]
+		public void startsTheJavaSideAndEndsIt() {
+			string props = Bin.tempDir();
+			File.WriteAllText(Path.Combine(props, "jnbcore.properties"), "javaSide.serverType=tcp\njavaSide.port=8085\n");
+			string jar = Path.Combine(Bin.dir, "jnbcore.jar");
+			string output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /java java /pp " + props + " /wd " + dir + " /javamem 256m /al " + sample
+				+ " /d " + dir + " J2NSample.Color", "", "CLASSPATH=" + jar);
+			Assert.Contains("Starting the Java side...", output);
+			Assert.Contains("Java side: tcp server on port 8085", output);
+			Assert.True(File.Exists(Path.Combine(dir, "jnbproxies.jar")));
+			int port = JavaSideFixture.freePort();
+			output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /java java /jp " + jar + " /bp " + jar + " /cp " + dir + " /pro h /host localhost /port " + port
+				+ " /al " + sample + " /d " + dir + " /n http J2NSample.Color", "");
+			Assert.Contains("Java side: http server on port " + port, output);
+			Assert.True(File.Exists(Path.Combine(dir, "http.jar")));
+		}
+
+		[Fact]
+		public void anUnexpectedExceptionIsLogged() {
+			string log = Path.Combine(Bin.dir, "error.log");
+			File.Delete(log);
+			Assert.Contains(log, Bin.mono("jnbproxy.exe", "/cf /pd j2n /ls /al " + sample + " /f " + Path.Combine(dir, "none.txt"), ""));
+			Assert.Contains("System.IO.FileNotFoundException", File.ReadAllText(log));
+		}
+	}
+}
