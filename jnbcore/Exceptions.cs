@@ -89,7 +89,7 @@ namespace com.renrador.jnbcore {
 	public class ExceptionFactory {
 		/// Throws the ObjectExceptionWrapper type named as the Java class, else jnbcore's of its simple name, else ObjectExceptionWrapper.
 		public static void throwException(BELTATRAException e, System.Collections.Hashtable objMap) {
-			Type t = DotNetSide.getType(e.javaClass);
+			Type t = DotNetSide.getType(e.javaClass.Replace('$', '_'));
 			if (t == null || !typeof(ObjectExceptionWrapper).IsAssignableFrom(t))
 				t = typeof(ObjectExceptionWrapper).Assembly.GetType("com.renrador.jnbcore." + e.javaClass.Substring(e.javaClass.LastIndexOf('.') + 1));
 			if (t == null || !typeof(ObjectExceptionWrapper).IsAssignableFrom(t))
