@@ -123,7 +123,7 @@ namespace com.renrador.jnbcore {
 			else {
 				lock (this) {
 					if (client == null) {
-						client = new TcpClient(host, port);
+						client = new TcpClient(host, port) { NoDelay = true };
 						reader = new StreamReader(client.GetStream(), new UTF8Encoding(false));
 						writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false));
 						writer.NewLine = "\n";
