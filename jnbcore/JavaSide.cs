@@ -1,6 +1,7 @@
 namespace com.renrador.jnbcore {
 	using System;
 	using System.Collections.Generic;
+	using System.Configuration;
 	using System.Diagnostics;
 	using System.IO;
 	using System.Net;
@@ -17,7 +18,7 @@ namespace com.renrador.jnbcore {
 		static readonly object instanceLock = new object();
 
 		string host = "localhost";
-		int port = 8085;
+		int port;
 		bool http;
 		internal Process process;
 		TcpClient client;
@@ -40,8 +41,14 @@ namespace com.renrador.jnbcore {
 			}
 		}
 
+		/// Without BELTATRARemotingConfiguration, the Java side of appSettings javaSide.serverType (tcp|http) at javaSide.host:javaSide.port.
 		JavaSide() {
-			if (!Cfg.specified) return;
+			if (!Cfg.specified) {
+				http = ConfigurationManager.AppSettings["javaSide.serverType"] == "http";
+				host = ConfigurationManager.AppSettings["javaSide.host"] ?? host;
+				port = int.Parse(ConfigurationManager.AppSettings["javaSide.port"] ?? "8085");
+				return;
+			}
 			if (Cfg.scheme != JavaScheme.IpC) {
 				host = Cfg.host;
 				port = Cfg.port;
@@ -57,11 +64,12 @@ namespace com.renrador.jnbcore {
 				if (!String.IsNullOrEmpty(p)) cp.Add(p);
 			string args = "-cp \"" + String.Join(Path.PathSeparator.ToString(), cp.ToArray()) + "\" "
 				+ String.Join(" ", Cfg.jvmOptions ?? new string[0])
-				+ " com.renrador.jnbcore.BELTATRAMain /p javaSide.serverType=tcp /p javaSide.port=" + port;
+				+ " com.renrador.jnbcore.BELTATRAMain /p javaSide.serverType=tcp /p javaSide.port=" + port + " /p javaSide.endsWithInput=true";
 			foreach (string java in new string[] { Cfg.jvm, "java" }) {
 				if (String.IsNullOrEmpty(java) || java != "java" && !File.Exists(java)) continue;
 				try {
-					process = Process.Start(new ProcessStartInfo(java, args) { UseShellExecute = false });
+					// The child ends when its input closes, that is when this process ends, however it ends.
+					process = Process.Start(new ProcessStartInfo(java, args) { UseShellExecute = false, RedirectStandardInput = true });
 					break;
 				}
 				catch (Exception e) {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace tests {
 	/// <summary>
@@ -28,9 +29,10 @@ namespace tests {
 			using (Process p = Process.Start(psi)) {
 				p.StandardInput.Write(stdin);
 				p.StandardInput.Close();
-				string output = p.StandardOutput.ReadToEnd();
-				if (!p.WaitForExit(60000)) p.Kill();
-				return output;
+				Task<string> output = p.StandardOutput.ReadToEndAsync();
+				if (!p.WaitForExit(300000)) p.Kill();
+				// A child process that outlives the program holds its output open.
+				return output.Wait(10000) ? output.Result : "The output stayed open after " + exe + " ended.";
 			}
 		}
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace tests {
@@ -54,19 +55,47 @@ namespace tests {
 
 		[Fact]
 		public void startsTheJavaSideAndEndsIt() {
-			string props = Bin.tempDir();
-			File.WriteAllText(Path.Combine(props, "jnbcore.properties"), "javaSide.serverType=tcp\njavaSide.port=8085\n");
+			// No /pro: the Java side of jnbcore.properties (/pp), reached where jnbproxy's appSettings say.
+			int port = JavaSideFixture.freePort();
+			string props = Bin.tempDir(), app = Bin.tempDir();
+			File.WriteAllText(Path.Combine(props, "jnbcore.properties"), "javaSide.serverType=http\njavaSide.port=" + port + "\n");
+			foreach (string f in Directory.GetFiles(Bin.dir, "*.dll"))
+				File.Copy(f, Path.Combine(app, Path.GetFileName(f)));
+			File.Copy(Path.Combine(Bin.dir, "jnbproxy.exe"), Path.Combine(app, "jnbproxy.exe"));
+			File.WriteAllText(Path.Combine(app, "jnbproxy.exe.config"), "<configuration><appSettings><add key=\"javaSide.serverType\" value=\"http\" />"
+				+ "<add key=\"javaSide.port\" value=\"" + port + "\" /></appSettings></configuration>");
 			string jar = Path.Combine(Bin.dir, "jnbcore.jar");
-			string output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /java java /pp " + props + " /wd " + dir + " /javamem 256m /al " + sample
+			string output = Bin.mono(Path.Combine(app, "jnbproxy.exe"), "/cf /pd j2n /java java /pp " + props + " /wd " + dir + " /javamem 256m /al " + sample
 				+ " /d " + dir + " J2NSample.Color", "", "CLASSPATH=" + jar);
 			Assert.Contains("Starting the Java side...", output);
-			Assert.Contains("Java side: tcp server on port 8085", output);
-			Assert.True(File.Exists(Path.Combine(dir, "jnbproxies.jar")));
-			int port = JavaSideFixture.freePort();
-			output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /java java /jp " + jar + " /bp " + jar + " /cp " + dir + " /pro h /host localhost /port " + port
-				+ " /al " + sample + " /d " + dir + " /n http J2NSample.Color", "");
 			Assert.Contains("Java side: http server on port " + port, output);
-			Assert.True(File.Exists(Path.Combine(dir, "http.jar")));
+			Assert.True(File.Exists(Path.Combine(dir, "jnbproxies.jar")));
+			// /jp and /bp name the folder of the jars, with and without a trailing separator.
+			port = JavaSideFixture.freePort();
+			output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /java java /jp " + Bin.dir + " /bp " + Bin.dir + Path.DirectorySeparatorChar + " /cp " + dir
+				+ " /pro b /host localhost /port " + port + " /al " + sample + " /d " + dir + " /n tcp J2NSample.Color", "");
+			Assert.Contains("Java side: tcp server on port " + port, output);
+			Assert.True(File.Exists(Path.Combine(dir, "tcp.jar")));
+		}
+
+		[Fact]
+		public void theSharedMemoryJavaSideEndsWithJnbproxyOnAnError() {
+			string mark = Bin.tempDir();
+			string output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /al " + sample + " /d " + Path.Combine(dir, "none") + " /n x /pro s /jp "
+				+ Path.Combine(Bin.dir, "jnbcore.jar") + " /cp " + mark + " J2NSample.Color", "");
+			Assert.Contains("Java side: tcp server on port", output);
+			Assert.Contains("An unexpected error occurred.", output);
+			for (int i = 0; i < 50 && javaRunning(mark); i++) Thread.Sleep(100);
+			Assert.False(javaRunning(mark));
+		}
+
+		static bool javaRunning(string mark) {
+			foreach (string d in Directory.GetDirectories("/proc"))
+				try {
+					if (File.ReadAllText(Path.Combine(d, "cmdline")).Contains(mark)) return true;
+				}
+				catch (IOException) {}
+			return false;
 		}
 
 		[Fact]

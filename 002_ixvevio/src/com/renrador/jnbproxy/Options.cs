@@ -69,10 +69,10 @@ namespace com.renrador.jnbproxy {
 				else if (args[i] == "/bp" || args[i] == "-bp") {
 					bcelPath = args[i + 1];
 					if (!(bcelPath.EndsWith(".jar") || bcelPath.EndsWith(".JAR"))) {
-						if (bcelPath.EndsWith("\\"))
+						if (bcelPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 							bcelPath = bcelPath + "bcel-5.1-renrador.jar";
 						else
-							bcelPath = bcelPath + "\\bcel-5.1-renrador.jar";
+							bcelPath = bcelPath + Path.DirectorySeparatorChar + "bcel-5.1-renrador.jar";
 					}
 					i += 2;
 				}
@@ -89,10 +89,10 @@ namespace com.renrador.jnbproxy {
 				else if (args[i] == "/jp" || args[i] == "-jp") {
 					jnbcorePath = args[i+1];
 					if (!(jnbcorePath.EndsWith(".jar") || jnbcorePath.EndsWith(".JAR"))) {
-						if (jnbcorePath.EndsWith("\\"))
+						if (jnbcorePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
 							jnbcorePath = jnbcorePath + "jnbcore.jar";
 						else
-							jnbcorePath = jnbcorePath + "\\jnbcore.jar";
+							jnbcorePath = jnbcorePath + Path.DirectorySeparatorChar + "jnbcore.jar";
 					}
 					i += 2;
 				}

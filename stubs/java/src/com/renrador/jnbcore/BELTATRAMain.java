@@ -24,6 +24,7 @@ public class BELTATRAMain {
                 p.setProperty(kv[0].trim(), kv.length > 1 ? kv[1].trim() : "");
             }
         }
+        if (Boolean.parseBoolean(p.getProperty("javaSide.endsWithInput"))) endWithInput();
         String type = p.getProperty("javaSide.serverType", "tcp").trim();
         int port = Integer.parseInt(p.getProperty("javaSide.port", "8085").trim());
         InetAddress lo = InetAddress.getLoopbackAddress();
@@ -48,6 +49,20 @@ public class BELTATRAMain {
                 new Thread(() -> serve(c)).start();
             }
         }
+    }
+
+    /** Ends this Java side when its standard input closes: a .NET side's IpC child ends with the process that started it. */
+    static void endWithInput() {
+        Thread t = new Thread(() -> {
+            try {
+                while (System.in.read() >= 0) { }
+            } catch (IOException e) {
+                // closed as well
+            }
+            System.exit(0);
+        });
+        t.setDaemon(true);
+        t.start();
     }
 
     static void started(String type, int port) {
