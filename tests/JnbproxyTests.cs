@@ -73,9 +73,9 @@ namespace tests {
 			// /jp and /bp name the folder of the jars, with and without a trailing separator.
 			port = JavaSideFixture.freePort();
 			output = Bin.mono("jnbproxy.exe", "/cf /pd j2n /java java /jp " + Bin.dir + " /bp " + Bin.dir + Path.DirectorySeparatorChar + " /cp " + dir
-				+ " /pro b /host localhost /port " + port + " /al " + sample + " /d " + dir + " /n tcp J2NSample.Color", "");
-			Assert.Contains("Java side: tcp server on port " + port, output);
-			Assert.True(File.Exists(Path.Combine(dir, "tcp.jar")));
+				+ " /pro h /host localhost /port " + port + " /al " + sample + " /d " + dir + " /n http J2NSample.Color", "");
+			Assert.Contains("Java side: http server on port " + port, output);
+			Assert.True(File.Exists(Path.Combine(dir, "http.jar")));
 		}
 
 		[Fact]
