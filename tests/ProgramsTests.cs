@@ -48,6 +48,12 @@ namespace tests {
 				Assert.Contains(k, File.ReadAllText(keyFile(registry, @"software\wow6432node\microsoft\visualstudio\9.0\" + k)));
 			Assert.Equal("/setup", File.ReadAllText(Path.Combine(devenvDir, "ran")).Trim());
 			Assert.Contains("VSSetup.exe /2005", Bin.mono("VSSetup.exe", "", ""));
+			// Visual Studio registered under Wow6432Node alone: devenv /setup runs all the same.
+			registry = setUpMachine(out devenvDir);
+			Directory.Delete(Path.Combine(registry, "LocalMachine", "software", "microsoft"), true);
+			writeKey(registry, @"software\wow6432node\microsoft\visualstudio\9.0\", "InstallDir", devenvDir + "/");
+			Bin.mono("VSSetup.exe", "/2008", "", "MONO_REGISTRY_PATH=" + registry);
+			Assert.Equal("/setup", File.ReadAllText(Path.Combine(devenvDir, "ran")).Trim());
 		}
 
 		[Fact]

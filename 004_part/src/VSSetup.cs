@@ -312,11 +312,11 @@ namespace VSSetup {
         key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\9.0");
         wowKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Microsoft\VisualStudio\9.0");
       }
-      if (key != null) {
+      if (key != null || wowKey != null) {
         string installPath = null;
         if (key != null) {
           installPath = (string)key.GetValue("InstallDir");
-          if (installPath == null) {
+          if (installPath == null && wowKey != null) {
             installPath = (string)wowKey.GetValue("InstallDir");
           }
         } else {
@@ -327,6 +327,12 @@ namespace VSSetup {
           Process procDevenvSetup = Process.Start(installPath, "/setup");
           procDevenvSetup.WaitForExit();
         }
+      }
+      if (key != null) {
+        key.Close();
+      }
+      if (wowKey != null) {
+        wowKey.Close();
       }
     }
   }
