@@ -11,6 +11,8 @@ namespace Sample {
 	public interface IShape { }
 	public class Shape : IShape { public class Corner { } }
 	public class Box<T> : Shape { public T item; }
+	public interface IHolder<T> { }
+	public interface IShapes : IHolder<Shape> { }
 	public class Circle : Shape {
 		public int radius;
 		public static string unit = "cm";
@@ -107,6 +109,11 @@ namespace tests {
 				all = ClassTreeFactory.createClassTree(CIOrigination.J2NGENERATION, dll, false, ad).printSupportingClasses();
 				Assert.Contains("Sample.Shape+Corner", all);
 				Assert.Contains("Sample.Box`1", all);
+				ct = ClassTreeFactory.createClassTree(CIOrigination.J2NGENERATION, ad);
+				ct.addClass("Sample.IHolder<T>", false);
+				ct.addClass("Sample.IShapes", false);
+				all = ct.printSupportingClasses();
+				Assert.True(Array.IndexOf(all, "Sample.IHolder`1") < Array.IndexOf(all, "Sample.IShapes"));
 			}
 			finally { AppDomain.Unload(ad); }
 		}

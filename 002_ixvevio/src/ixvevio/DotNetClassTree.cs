@@ -257,9 +257,9 @@ namespace com.renrador.jnbproxy
       Type st = subClass;
       while (st != null)
       {
-        if (st.IsGenericType)
+        if (st.IsGenericType || topClass.IsInterface)
         {
-          if (topClass == st.GetGenericTypeDefinition())
+          if (st.IsGenericType && topClass == st.GetGenericTypeDefinition())
           {
             return true;
           }
