@@ -53,6 +53,7 @@ namespace com.renrador.jnbproxy {
 			if (classPath == null) classPath = "";
 			int i = 0;
 			if (args.Length > 0) emptyCmdLine = false;
+			try {
 			while (i < args.Length) {
 				if (args[i] == "/al" || args[i] == "-al") {
 					assemblyList = args[i+1];
@@ -209,6 +210,11 @@ namespace com.renrador.jnbproxy {
 					firstNonoptionArg = i;
 					break;
 				}
+			}
+			}
+			catch (IndexOutOfRangeException) {
+				// the last option takes a value and has none
+				throw new OptionsException(args[i] + " needs a value");
 			}
 		}
 
