@@ -136,10 +136,17 @@ namespace com.renrador.jnbcore {
 						writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false));
 						writer.NewLine = "\n";
 					}
-					writer.WriteLine(line);
-					writer.Flush();
-					answer = reader.ReadLine();
-					if (answer == null) throw new IOException("The Java side closed the connection");
+					try {
+						writer.WriteLine(line);
+						writer.Flush();
+						answer = reader.ReadLine();
+						if (answer == null) throw new IOException("The Java side closed the connection");
+					}
+					catch (Exception) {
+						// the next request connects anew
+						disconnect();
+						throw;
+					}
 				}
 			}
 			string[] r = Wire.split(answer, 4);

@@ -140,6 +140,11 @@ namespace tests {
 				Assert.Equal(new object[] { 'A' }, js.objectStaticCall("java.lang.Character", "toChars", new[] { "I" }, new object[] { 65 }));
 				var e = Assert.Throws<BELTATRAException>(() => js.objectStaticCall("java.lang.Integer", "parseInt", new[] { "Ljava.lang.String;" }, new object[] { "x" }));
 				Assert.Equal("java.lang.NumberFormatException", e.javaClass);
+				// The Java side goes and comes back: the call in between fails, the next one connects anew.
+				f.stop();
+				Assert.ThrowsAny<IOException>(() => exercise(js));
+				f.start("tcp");
+				exercise(js);
 				js.close();
 				Assert.True(f.process.WaitForExit(10000));
 			}

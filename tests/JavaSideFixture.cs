@@ -19,8 +19,9 @@ namespace tests {
 			return p;
 		}
 
+		/// A second start takes the port of the first.
 		public int start(string serverType) {
-			port = freePort();
+			if (port == 0) port = freePort();
 			process = Process.Start(new ProcessStartInfo("java", "-cp \"" + Path.Combine(Bin.dir, "jnbcore.jar")
 				+ "\" com.renrador.jnbcore.BELTATRAMain /p javaSide.serverType=" + serverType + " /p javaSide.port=" + port) { UseShellExecute = false });
 			for (int i = 0; i < 200; i++) {
