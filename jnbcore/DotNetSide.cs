@@ -118,12 +118,16 @@ namespace com.renrador.jnbcore {
 			try {
 				while (true) {
 					HttpListenerContext ctx = ((HttpListener)listener).GetContext();
-					string line = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd().TrimEnd('\n', '\r');
-					byte[] body = Encoding.UTF8.GetBytes(answer(line) + "\n");
-					ctx.Response.ContentLength64 = body.Length;
-					ctx.Response.OutputStream.Write(body, 0, body.Length);
-					ctx.Response.Close();
-					if (line.StartsWith("shutdown")) stopDotNetSide();
+					try {
+						string line = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd().TrimEnd('\n', '\r');
+						byte[] body = Encoding.UTF8.GetBytes(answer(line) + "\n");
+						ctx.Response.ContentLength64 = body.Length;
+						ctx.Response.OutputStream.Write(body, 0, body.Length);
+						ctx.Response.Close();
+						if (line.StartsWith("shutdown")) stopDotNetSide();
+					}
+					// a client that went away ends its own request only
+					catch (Exception) { ctx.Response.Abort(); }
 				}
 			}
 			catch (Exception) {}

@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using com.renrador.jnbcore;
 using com.renrador.jnbproxy;
 using Xunit;
@@ -23,17 +26,24 @@ namespace Sample {
 namespace tests {
 	/// <summary>The bridge runtime: CalroRio's .NET side, the class trees, JavaSide over tcp, http and IpC.</summary>
 	public class BridgeTests {
-		[Fact]
-		public void calroRioServesUntilEnter() {
+		// A copy of CalroRio serving serverType on a free port with tests.dll loaded, once it says it runs.
+		static Process startCalroRio(string serverType, out int port) {
 			string d = Bin.tempDir();
 			File.Copy(Path.Combine(Bin.dir, "CalroRio.exe"), Path.Combine(d, "CalroRio.exe"));
 			File.Copy(Path.Combine(Bin.dir, "jnbcore.dll"), Path.Combine(d, "jnbcore.dll"));
-			int port = JavaSideFixture.freePort();
-			File.WriteAllText(Path.Combine(d, "CalroRio.exe.config"), File.ReadAllText(Path.Combine(Bin.dir, "CalroRio.exe.config"))
+			port = JavaSideFixture.freePort();
+			File.WriteAllText(Path.Combine(d, "CalroRio.exe.config"), File.ReadAllText(Path.Combine(Bin.dir, "CalroRio.exe.config")).Replace("\"tcp\"", "\"" + serverType + "\"")
 				.Replace("8086", port.ToString()).Replace("assemblyList\" value=\"", "assemblyList\" value=\"" + Path.Combine(Bin.dir, "tests", "tests.dll")));
 			ProcessStartInfo psi = new ProcessStartInfo("mono", "CalroRio.exe") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, WorkingDirectory = d };
-			using (Process p = Process.Start(psi)) {
-				while (!p.StandardOutput.ReadLine().Contains("Press Enter")) { }
+			Process p = Process.Start(psi);
+			while (!p.StandardOutput.ReadLine().Contains("Press Enter")) { }
+			return p;
+		}
+
+		[Fact]
+		public void calroRioServesUntilEnter() {
+			int port;
+			using (Process p = startCalroRio("tcp", out port)) {
 				using (TcpClient c = new TcpClient("localhost", port)) {
 					StreamReader r = new StreamReader(c.GetStream());
 					StreamWriter w = new StreamWriter(c.GetStream()) { NewLine = "\n", AutoFlush = true };
@@ -53,6 +63,27 @@ namespace tests {
 				p.StandardInput.WriteLine();
 				Assert.Equal("Stopping the .NET side.", p.StandardOutput.ReadToEnd().Trim());
 				Assert.True(p.WaitForExit(20000));
+			}
+		}
+
+		[Fact]
+		public void calroRioOverHttpOutlivesADroppedClient() {
+			int port;
+			using (Process p = startCalroRio("http", out port)) {
+				try {
+					// A client that drops its connection while its request is answered.
+					using (TcpClient c = new TcpClient("localhost", port) { LingerState = new LingerOption(true, 0) }) {
+						string body = "static\tSystem.Threading.Thread\tSleep\tSystem.Int32\ti1000";
+						byte[] b = Encoding.UTF8.GetBytes("POST / HTTP/1.1\r\nHost: localhost\r\nContent-Length: " + body.Length + "\r\n\r\n" + body);
+						c.GetStream().Write(b, 0, b.Length);
+						Thread.Sleep(200);
+					}
+					Thread.Sleep(1500);
+					Task<string> next = Task.Run(() => new WebClient { Proxy = null }.UploadString("http://localhost:" + port + "/", "static\tSystem.Math\tMax\tSystem.Int32,System.Int32\ti3\ti9"));
+					Assert.True(next.Wait(10000));
+					Assert.Equal("ok\ti9", next.Result.Trim());
+				}
+				finally { p.Kill(); }
 			}
 		}
 
