@@ -506,6 +506,7 @@ namespace com.renrador.jnbproxy {
 	if (options.ProxyDirection == ProxyDirectionType.DotNetToJava) {   // Generate .NET proxies for Java classes
        
 	  ct = null;
+	  StreamReader sr = null;
 	  try {
 	    ct = new ClassTree();
 
@@ -550,7 +551,7 @@ namespace com.renrador.jnbproxy {
 	    }
 	    else {		// file name with class names in it ...
       
-	      StreamReader sr = new StreamReader(File.OpenRead(options.ClassFile));
+	      sr = new StreamReader(File.OpenRead(options.ClassFile));
 
 	      string line = sr.ReadLine();
 	      if (line != null) {
@@ -693,6 +694,11 @@ namespace com.renrador.jnbproxy {
 	    readHalt = true;
 	    errorHalt = true;
 	    return;
+	  }
+	  finally {
+	    if (sr != null) {
+	      sr.Close();
+	    }
 	  }
 	}
 	ArrayList missingClasses = null;
