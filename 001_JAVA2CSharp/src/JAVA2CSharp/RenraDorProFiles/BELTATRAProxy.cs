@@ -1129,7 +1129,7 @@ namespace com.renrador.jnbproxy {
 	  result = jp.Substring(0, jp.Length - 11);	// substring eliminates jnbcore.jar 
 	} 
 	else {
-	  result = jnbcorePath;
+	  result = jp;
 	}
       }
       return result;
