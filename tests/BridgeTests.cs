@@ -145,6 +145,10 @@ namespace tests {
 				ct.addClass("Sample.IShapes", false);
 				all = ct.printSupportingClasses();
 				Assert.True(Array.IndexOf(all, "Sample.IHolder`1") < Array.IndexOf(all, "Sample.IShapes"));
+				ct = ClassTreeFactory.createClassTree(CIOrigination.J2NGENERATION, ad);
+				foreach (string c in new[] { "Sample.IShapes", "System.Object", "Sample.IHolder<T>" }) ct.addClass(c, false);
+				all = ct.printSupportingClasses();
+				Assert.True(Array.IndexOf(all, "Sample.IHolder`1") < Array.IndexOf(all, "Sample.IShapes"));
 			}
 			finally { AppDomain.Unload(ad); }
 		}

@@ -240,7 +240,7 @@ namespace com.renrador.jnbproxy
           linearTree.Insert(i + 1, theClass);
           return;
         }
-        if (treeClass.IsAssignableFrom(theClass) || genericIsAssignableFrom(treeClass, theClass))
+        if ((treeClass.IsAssignableFrom(theClass) && (treeClass.IsInterface || !theClass.IsInterface)) || genericIsAssignableFrom(treeClass, theClass))
         {
           linearTree.Insert(i + 1, theClass);
           return;
