@@ -4,7 +4,7 @@ using System.Threading;
 using Xunit;
 
 namespace tests {
-	/// <summary>jnbproxy (001) from the command line, as a user runs it: mono bin/jnbproxy.exe ...</summary>
+	/// <summary>jnbproxy from the command line, as a user runs it: mono bin/jnbproxy.exe ...</summary>
 	public class JnbproxyTests {
 		static readonly string sample = Path.Combine(Bin.dir, "tests", "tests.dll");
 		readonly string dir = Bin.tempDir();
