@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Xunit;
 
 namespace tests {
-	/// <summary>VSSetup (004) on Mono's registry, and the Registration form (003).</summary>
+	/// <summary>VSSetup on Mono's registry, and the Registration form.</summary>
 	public class ProgramsTests {
 		const string vs = @"software\microsoft\visualstudio\9.0\";
 		static readonly string[] pluginKeys = {
