@@ -29,7 +29,7 @@ namespace com.renrador.jnbproxy {
       Exception result = ex;
 
       while (result != null && result is TypeInitializationException) {
-	result = ((TypeInitializationException)result).InnerException;
+	result = result.InnerException;
       }
 
       return result;
@@ -207,7 +207,7 @@ namespace com.renrador.jnbproxy {
 	      }
 	      catch (NoClassDefFoundError nde) {
 
-		String message = ((ObjectExceptionWrapper)nde).JavaExceptionMessage.Replace('/', '.');
+		String message = nde.JavaExceptionMessage.Replace('/', '.');
 		if (!printedClasses.Contains(message)) {
 		  StandardIO.Out.WriteLine(Messages.getMessage("JNBPROXY_37"), message);
 		  printedClasses.Add(message);
@@ -302,7 +302,7 @@ namespace com.renrador.jnbproxy {
 		  }
 		}
 		catch (NoClassDefFoundError nde) {
-		    String message = ((ObjectExceptionWrapper)nde).JavaExceptionMessage.Replace('/', '.');
+		    String message = nde.JavaExceptionMessage.Replace('/', '.');
 		  if (!printedClasses.Contains(message)) {
 		    StandardIO.Out.WriteLine(Messages.getMessage("JNBPROXY_37"), message);
 		    printedClasses.Add(message);
@@ -485,12 +485,12 @@ namespace com.renrador.jnbproxy {
 	  return;
 	}
 
-	bool wucresult = js.waitUntilReady(sleepInterval, numTries);
+	bool javaSideReady = js.waitUntilReady(sleepInterval, numTries);
 
 	if (!options.NoJava) {
 	  if (options.HasNoProtocol || options.Protocol != JavaScheme.IpC) {
 
-	    if ((wucresult == false) || javaProcess == null || javaProcess.HasExited) {
+	    if ((javaSideReady == false) || javaProcess == null || javaProcess.HasExited) {
 	      StandardIO.Out.WriteLine(Messages.getMessage("JNBPROXY_49"));
 
 	      readHalt = true;
@@ -523,7 +523,7 @@ namespace com.renrador.jnbproxy {
 		  }
 		}
 		catch (NoClassDefFoundError nde) {
-		  string message = ((ObjectExceptionWrapper)nde).JavaExceptionMessage.Replace('/', '.');
+		  string message = nde.JavaExceptionMessage.Replace('/', '.');
 		  if (!printedClasses.Contains(message)) {
 		    StandardIO.Out.WriteLine(Messages.getMessage("JNBPROXY_37"), message);
 		    printedClasses.Add(message);
@@ -623,7 +623,7 @@ namespace com.renrador.jnbproxy {
 		    }
 		  }
 		  catch (NoClassDefFoundError nde) {
-		    string message = ((ObjectExceptionWrapper)nde).JavaExceptionMessage.Replace('/', '.');
+		    string message = nde.JavaExceptionMessage.Replace('/', '.');
 		    if (!printedClasses.Contains(message)) {
 		      StandardIO.Out.WriteLine(Messages.getMessage("JNBPROXY_37"), message);
 		      printedClasses.Add(message);
@@ -716,7 +716,7 @@ namespace com.renrador.jnbproxy {
 	  missingClasses = gpr.MissingClasses;
 	  eeClassNames = gpr.EEClasses;
 	}
-	else { // (options.ProxyDirection == ProxyDirectionType.J2N)     // Generate Java proxies for .NET classes
+	else { // (options.ProxyDirection == ProxyDirectionType.JavaToDotNet)     // Generate Java proxies for .NET classes
 	  generateJavaProxies(allClasses, options, dotNetAssembliesAppDomain, refValueMap);
 	}
 	
