@@ -31,9 +31,7 @@ namespace com.renrador.jnbcore
 
 		public static string getMessage(string messageName)
 		{
-			string messageStr = messages.GetString(messageName);
-
-			return messageStr;
+			return messages.GetString(messageName);
 		}
 
   }

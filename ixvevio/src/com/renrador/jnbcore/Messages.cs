@@ -16,8 +16,7 @@ namespace com.renrador.jnbcore
 
     public static string getMessage(String messageName)
     {
-      string message = messages.GetString(messageName);
-      return message;
+      return messages.GetString(messageName);
     }
 
     public const String ERRORLOGGER_1 = "ERRORLOGGER_1";

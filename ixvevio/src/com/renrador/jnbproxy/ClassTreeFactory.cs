@@ -16,10 +16,8 @@ namespace com.renrador.jnbproxy
       }
       else
       {
-        IClassTree rct = (IClassTree)dotNetAssembliesAppDomain.CreateInstanceAndUnwrap("ixvevio",
+        return (IClassTree)dotNetAssembliesAppDomain.CreateInstanceAndUnwrap("ixvevio",
                                         "com.renrador.jnbproxy.DotNetClassTree");
-
-        return rct;
       }
     }
 
@@ -32,11 +30,9 @@ namespace com.renrador.jnbproxy
       else
       {
         object[] args = { fileName, skipMissingClasses };
-        AppDomain ad = dotNetAssembliesAppDomain;
-        IClassTree rct = (IClassTree)ad.CreateInstanceAndUnwrap("ixvevio",
+        return (IClassTree)dotNetAssembliesAppDomain.CreateInstanceAndUnwrap("ixvevio",
                                         "com.renrador.jnbproxy.DotNetClassTree",
                                         false, BindingFlags.Default, null, args, null, null);
-        return rct;
       }
     }
   }

@@ -304,7 +304,7 @@ namespace com.renrador.jnbproxy
         }
         else
         {
-          classArray[i] = ((Type)linearTree[i]).FullName;
+          classArray[i] = theClass.FullName;
         }
       }
 

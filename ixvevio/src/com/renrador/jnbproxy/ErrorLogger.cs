@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Diagnostics;
 
 using com.renrador.jnbcore;
 
@@ -23,8 +22,6 @@ namespace com.renrador.jnbproxy
 
     static ErrorLogger()
     {
-      Process currentProcess = Process.GetCurrentProcess();
-      ProcessModule pm = currentProcess.MainModule;
       string exeName = System.Reflection.Assembly.GetEntryAssembly().Location;
       int last = exeName.LastIndexOf(Path.DirectorySeparatorChar);
       string logFileDir = exeName.Substring(0, last + 1);

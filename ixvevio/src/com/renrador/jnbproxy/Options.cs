@@ -322,8 +322,7 @@ namespace com.renrador.jnbproxy {
 					string fileName = assemblyList.Substring(start);
 					result.Add(fileName);
 				}
-				String[] retVal = (String[]) result.ToArray(typeof(String));
-				return retVal;
+				return (String[]) result.ToArray(typeof(String));
 			}
 		}
 		public String BcelPath { get { return bcelPath; } }

@@ -80,8 +80,7 @@ namespace com.renrador.jnbcore
 
         public static String getMessage(String messageName)
         {
-            string message = messages.GetString(messageName);
-            return message;
+            return messages.GetString(messageName);
         }
 
     }
