@@ -316,10 +316,8 @@ namespace VSSetup {
         string installPath = null;
         if (key != null) {
           installPath = (string)key.GetValue("InstallDir");
-          if (installPath == null && wowKey != null) {
-            installPath = (string)wowKey.GetValue("InstallDir");
-          }
-        } else {
+        }
+        if (installPath == null && wowKey != null) {
           installPath = (string)wowKey.GetValue("InstallDir");
         }
         installPath = installPath + "devenv.exe";
