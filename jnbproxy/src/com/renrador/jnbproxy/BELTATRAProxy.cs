@@ -654,7 +654,6 @@ namespace com.renrador.jnbproxy {
 		}
 
 	      }
-	      sr.Close();
 	    }
 
 	    allClasses = ct.printSupportingClasses();
